@@ -28,15 +28,15 @@ namespace Valmebex.Logger.XiLog.Wmr
 
 		#region Implementation of ILoggerResponseEventArgs
 		/// <summary>
-		/// The output state is taken from the command text itself: exactly "High" gives High, and
-		/// any other command, including a different case such as "high", gives Low.
+		/// The output state is taken from the reply's first value: exactly "High" gives High, and
+		/// any other value, including a different case such as "high", gives Low.
 		/// </summary>
 		bool ILoggerResponseEventArgs.ParseResponse(LoggerResponseEventArgs objLoggerResponseEventArgs, Valmebex.Logger.Logger objLogger)
 		{
 			bool blnReturn = true;
 			TextLoggerResponseEventArgs objResponse = objLoggerResponseEventArgs as TextLoggerResponseEventArgs;
 
-			if(objResponse.Command == "High")
+			if(objResponse.Parameters[0] == "High")
 			{
 				this.HardwareOutput = HardwareLineEnum.High;
 			}

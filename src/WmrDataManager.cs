@@ -12,7 +12,6 @@ using PrimeWorks.CommonData;
 using PrimeWorks.CommonLib;
 using PrimeWorks.DataBaseLibrary;
 using Valmebex.Logger;
-using Valmebex.Logger.Loggers;
 using Valmebex.Logger.Text;
 using Valmebex.Logger.XiLog;
 using Valmebex.Logger.XiLog.Wmr.DB;

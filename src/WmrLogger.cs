@@ -6,8 +6,8 @@ using System.Data;
 using System.Windows.Forms;
 
 
-using DalleRex.CommonData;
-using DalleRex.CommonLib;
+using PrimeWorks.CommonData;
+using PrimeWorks.CommonLib;
 
 using Valmebex.SerialComms;
 using Valmebex.Logger;
@@ -268,8 +268,8 @@ namespace Valmebex.Logger.XiLog.Wmr
 			: base(a_enCommsType, a_blnConnectSMS)
 		{			
 			m_enCommsType = a_enCommsType;
-			// The builder is created here, in this constructor only. GetLoggerCommandBuilder casts
-			// this field.
+			// The builder is created here (the base also creates one through CreateCommandBuilder).
+			// GetLoggerCommandBuilder casts this field.
 			m_objLoggerCommandBuilder = new WmrLoggerCommandBuilder(this);
 
 			if (m_enCommsType == CommsType.Serial)
@@ -1231,9 +1231,9 @@ namespace Valmebex.Logger.XiLog.Wmr
 			bool blnDoneSend = false;
 			string strTime = "";
 			string strMessageEnableReceiveTime = "";
-			// Built only from the hour and minute of the config's MessageTransmitTime. Days,
+			// Built only from the hour and minute of the config's MessageReceiveTime. Days,
 			// seconds and milliseconds are zero.
-			TimeSpan tsMessageReceiveTime = new TimeSpan(0, a_objWmrLoggerConfig.MessageTransmitTime.Hour, a_objWmrLoggerConfig.MessageTransmitTime.Minute, 0, 0);
+			TimeSpan tsMessageReceiveTime = new TimeSpan(0, a_objWmrLoggerConfig.MessageReceiveTime.Hour, a_objWmrLoggerConfig.MessageReceiveTime.Minute, 0, 0);
 
 			//Cycle through the modified properties only, i.e. if MessageReceiveTime and/or EnableSMSReceipt
 			// was modified send command, otherwise don't.
@@ -1243,10 +1243,12 @@ namespace Valmebex.Logger.XiLog.Wmr
 				{
 					case "enablesmsreceipt":
 						strMessageEnableReceiveTime = GetLoggerCommandBuilder().ConvertToString(a_objWmrLoggerConfig.EnableSMSReceipt);
+						blnDoneSend = true;
 						break;
 
 					case "messagereceivetime": //more interested in if the value HAS changed
 						strTime = GetLoggerCommandBuilder().ConvertToString(tsMessageReceiveTime, "hh:mm");
+						blnDoneSend = true;
 						break;
 				}
 			}
