@@ -20,12 +20,10 @@ namespace Valmebex.Logger.XiLog.Wmr.DB
 		private long					m_lngMeterFlowIndex			= 0;
 		private ArrayList				m_arLoggingFunctions		= new ArrayList();
 		private ArrayList				m_arModifiedProperties		= new ArrayList();
-		private XiLogWMRLoggerConfig	m_objParent					= null;
 		#endregion
 
 		public XiLogWMRChannelConfig(XiLogWMRLoggerConfig a_objParent)
 		{
-			m_objParent = a_objParent;
 		}
 
 		#region Channel identity
@@ -167,16 +165,6 @@ namespace Valmebex.Logger.XiLog.Wmr.DB
 			}
 		}
 
-		/// <summary>
-		/// The logger configuration this channel belongs to.
-		/// </summary>
-		internal XiLogWMRLoggerConfig Parent
-		{
-			get
-			{
-				return(m_objParent);
-			}
-		}
 		#endregion
 
 		#region Change tracking

@@ -12,12 +12,10 @@ namespace Valmebex.Logger.XiLog.Wmr.DB
 		private ReadingsType			m_objReadingsType			= null;
 		private DataUnitsType			m_objDataUnits				= null;
 		private TimeSpan				m_tsDataInterval			= TimeSpan.Zero;
-		private XiLogWMRChannelConfig	m_objChannel				= null;
 		#endregion
 
 		public XiLogWMRLoggingFunctionConfig(XiLogWMRChannelConfig a_objChannel)
 		{
-			m_objChannel = a_objChannel;
 		}
 
 		#region Properties
@@ -57,17 +55,6 @@ namespace Valmebex.Logger.XiLog.Wmr.DB
 			set
 			{
 				m_tsDataInterval = value;
-			}
-		}
-
-		/// <summary>
-		/// The channel this logging function belongs to.
-		/// </summary>
-		internal XiLogWMRChannelConfig Channel
-		{
-			get
-			{
-				return(m_objChannel);
 			}
 		}
 		#endregion

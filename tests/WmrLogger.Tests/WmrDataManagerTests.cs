@@ -85,8 +85,12 @@ namespace WmrDriver.Tests
 			{
 				var objManager = new WmrDataManager(new PlugIn(), m_objHost, new DataBase());
 				XiLogWMRLoggerConfig objConfig = ConfigWithAlarmDetails();
+				objConfig.SyncGSM = true;
+				objConfig.CommissioningModeOn = false;
 				WmrLogger objLogger = SerialLogger(objLink);
-				objManager.ProgramWmr(null, objLogger, ref objConfig, 0);
+				objManager.ProgramWmr(null, objLogger, ref objConfig, 2);
+				string[] arCommands = objLink.Device.ReceivedCommands.Reverse().Take(5).Reverse().Select(c => c.Substring(0, 3)).ToArray();
+				Assert.Equal(new[] { "COM", "COM", "CLK", "CTD", "COM" }, arCommands);
 
 				XiLogWMRLoggerConfig objRead = objManager.ReadWMRConfig(null, objLogger, true);
 
@@ -103,8 +107,9 @@ namespace WmrDriver.Tests
 				Assert.Equal(new[] { 1, 3 }, new[] { objRead.Period, objRead.Day });
 				Assert.Equal(12.5f, objRead.HighAlarmA);
 				Assert.True(objRead.EnableLowAlarmB);
-				Assert.True(objRead.CommissioningModeOn);
-				Assert.False(objRead.SyncGSM);
+				Assert.False(objRead.CommissioningModeOn);
+				Assert.True(objRead.SyncGSM);
+				Assert.Equal(8, objRead.GMTOffset);
 				Assert.Equal(new object[] { (byte)2, "Cable cut", "Door open", "Commissioning" },
 					new object[] { objRead.CableCutAlarmTrigger, objRead.CableCutAlarmText, objRead.DoorAlarmText, objRead.CommisionModeAlarmText });
 				Assert.Equal(3, objChannelB.LoggingFunctions.Count);
