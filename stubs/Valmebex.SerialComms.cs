@@ -39,7 +39,6 @@ namespace Valmebex.SerialComms
 		public int SendDelay { get; set; }
 		public int ReceiveDelay { get; set; }
 		public string IncomingStringTerminator { get; set; } = "\r";
-		public bool IsOpen { get { return m_objWriter != null; } }
 
 		/// <summary>Raised on the reader thread with each incoming string, without its terminator.</summary>
 		public event Action<string> StringReceived;

@@ -62,7 +62,6 @@ namespace WmrStandIns
 		public string SignalStrength { get; set; } = "20";
 		public int PulseCountA { get; set; }
 		public int PulseCountB { get; set; }
-		public DateTime DeviceTime { get { lock (m_lock) return DateTime.Now + m_clockOffset; } }
 
 		/// <summary>A copy of every command received so far (no "#", "\n" or "\r").</summary>
 		public IList<string> ReceivedCommands { get { lock (m_received) return new List<string>(m_received); } }
