@@ -561,9 +561,7 @@ namespace Valmebex.Logger.XiLog.Wmr
                             dateFrom = a_dtStartDate.AddDays(+1);
                             dateTo = a_dtEndDate.AddDays(+1);
                             DateTime dateChannelA = dateFrom;
-                            // Compare only gives the sign, -1, 0 or 1, not the number of days, so
-                            // the bar maximum is at most 3.
-                            int intDays = DateTime.Compare(dateTo, dateFrom);
+                            int intDays = (dateTo - dateFrom).Days;
 
                             if (sensorType != WmrSensorType.SensorEnum.Digital)
                             {
@@ -1399,10 +1397,9 @@ namespace Valmebex.Logger.XiLog.Wmr
                 totalLoggingFunction.Name = String.Format("{0}", resourceManager.GetString("srFlowB"));
             }
 
-            ArrayList arFlowRates = new ArrayList();
-
             foreach (WMR_DataBlock dataBlock in a_objLoggedData)
             {
+                ArrayList arFlowRates = new ArrayList();
                 DateTime dateStart = new DateTime(dataBlock.EndDate.Year,
                                                   dataBlock.EndDate.Month,
                                                   dataBlock.EndDate.Day,
@@ -1410,13 +1407,7 @@ namespace Valmebex.Logger.XiLog.Wmr
                                                   0,
                                                   0);
 
-                // DateTime is immutable and the result of AddDays is not assigned, so dateStart
-                // stays at midnight of the block's EndDate day.
-                dateStart.AddDays(-1);
-
-                // arFlowRates is never cleared, so each block is added with every earlier meter
-                // index still in the list ahead of its own value; the third block, for example,
-                // carries three values.
+                dateStart = dateStart.AddDays(-1);
                 arFlowRates.Add(Convert.ToDouble(dataBlock.MeterIndex));
                 totalLoggingFunction.AddLoggedDataBlock(dateStart, arFlowRates, totalLoggingFunction.DataUnits);
             }
@@ -1450,22 +1441,18 @@ namespace Valmebex.Logger.XiLog.Wmr
                     dailyMinFlowLoggingFunction.Name = String.Format("{0}", resourceManager.GetString("srFlowB"));
                 }
 
-                ArrayList arFlowRates = new ArrayList();
                 foreach (WMR_DataBlock dataBlock in a_objLoggedData)
                 {
+                    ArrayList arFlowRates = new ArrayList();
                     DateTime dateStart = new DateTime(dataBlock.EndDate.Year,
                                                       dataBlock.EndDate.Month,
                                                       dataBlock.EndDate.Day,
                                                       0,
                                                       0,
                                                       0);
-                    // The result of AddDays is discarded, so each daily minimum is stamped at
-                    // midnight of the block's EndDate day, not the day before.
-                    dateStart.AddDays(-1);
+                    dateStart = dateStart.AddDays(-1);
 
                     double dblMinFlow = Convert.ToDouble(dataBlock.MinimumFlow);
-                    // arFlowRates accumulates across blocks, so the Nth block passes N minimum
-                    // values, its own last.
                     arFlowRates.Add(dblMinFlow); //line of data for today
                     dailyMinFlowLoggingFunction.AddLoggedDataBlock(dateStart,
                                                                    arFlowRates,

@@ -56,7 +56,7 @@ namespace WmrDriver.Tests
 				Assert.Equal(Configs.Flows(4), objReport.Values);
 				LoggingFunction objFlows = objHost.SavedFor("Main Street").Single(f => f.ReadingsType == ReadingsTypeEnum.Flow);
 				Assert.Equal(Configs.Flows(4)[95], objFlows.Readings[dtDay.AddDays(-1).AddMinutes(15 * 95)]);
-				Assert.Equal(1234.5, objHost.SavedFor("Main Street").Single(f => f.ReadingsType == ReadingsTypeEnum.MeterIndex).Readings[dtDay]);
+				Assert.Equal(1234.5, objHost.SavedFor("Main Street").Single(f => f.ReadingsType == ReadingsTypeEnum.MeterIndex).Readings[dtDay.AddDays(-1)]);
 			}
 		}
 

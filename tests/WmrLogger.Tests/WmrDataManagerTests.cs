@@ -156,8 +156,8 @@ namespace WmrDriver.Tests
 				Assert.Equal(Configs.Flows(11)[95], objFlowsB.Readings[dtToday.AddDays(-1)]);
 				LoggingFunction objTotalB = Saved("Main Street", "Main Street B", ReadingsTypeEnum.MeterIndex);
 				Assert.Equal(DataUnitsEnum.CubicMetres, objTotalB.DataUnits);
-				Assert.Equal(7000, objTotalB.Readings[dtToday]);
-				Assert.Equal(3, Saved("Main Street", "Main Street", ReadingsTypeEnum.Daily, 1).Readings[dtToday.AddDays(-1)]);
+				Assert.Equal(7000, objTotalB.Readings[dtToday.AddDays(-1)]);
+				Assert.Equal(3, Saved("Main Street", "Main Street", ReadingsTypeEnum.Daily, 1).Readings[dtToday.AddDays(-2)]);
 				Assert.Equal(12, m_objHost.SavedFor("Main Street").Count);
 			}
 		}
@@ -178,6 +178,8 @@ namespace WmrDriver.Tests
 				objLogger.Disconnect();
 				var objRemote = new RemoteDatabaseStandIn();
 				var objManager = new WmrDataManager(new PlugIn(), m_objHost, objRemote);
+				var arMaximums = new List<string>();
+				objManager.ProgressBarUpdate += (s, e) => { if (e.ProgressType == enProgressType.PROGRESS_SETMAX) arMaximums.Add(e.ProgressValue); };
 				int intBoxes = 0;
 				ModelessMessageBox.Answer = (t, c) => { intBoxes++; return System.Windows.Forms.DialogResult.OK; };
 				try
@@ -191,11 +193,34 @@ namespace WmrDriver.Tests
 				}
 
 				Assert.Equal(0, intBoxes);
+				// Six days from the first asked day to the last, plus two steps.
+				Assert.Equal("8", arMaximums.Last());
 				Assert.Equal("Main Street", objRemote.Sites.Single().SelectSingleNode("//SiteName").InnerText);
 				Assert.Equal(new[] { dtFirst, dtFirst.AddDays(1) }, objRemote.LogDataFor("Main Street").Select(f => f.Readings.Keys.Last()));
 				Assert.DoesNotContain(m_objHost.SavedFor("Main Street"), f => f.SiteName == "Main Street B");
 				Assert.Contains(objLink.Device.ReceivedCommands, c => c == "DDFA,07/03/24,07/03/24");
 			}
+		}
+
+		[Fact]
+		public void EachBlocksMeterIndexAndDailyMinimumAreSavedOnceAtTheDayBeforeItsEndDate()
+		{
+			var arBlocks = new ArrayList();
+			foreach (int intDay in new[] { 0, 1, 2 })
+			{
+				arBlocks.Add(new WMR_DataBlock { EndDate = new DateTime(2025, 9, 2 + intDay, 0, 15, 0), MeterIndex = (100 + 10 * intDay).ToString(), MinimumFlow = (1 + intDay).ToString() });
+			}
+
+			Assert.True(WmrDataManager.SaveMeterIndexTotal("A", arBlocks, DataUnitsEnum.CubicMetres, "Site", "Main", new PlugIn(), m_objHost));
+			Assert.True(WmrDataManager.SaveDailyMinimumValues("B", arBlocks, DataUnitsEnum.LitresPerSecond, "Site", "Main", new PlugIn(), m_objHost));
+
+			DateTime[] arDays = { new DateTime(2025, 9, 1), new DateTime(2025, 9, 2), new DateTime(2025, 9, 3) };
+			LoggingFunction objTotal = Saved("Main", "Site", ReadingsTypeEnum.MeterIndex);
+			Assert.Equal(arDays, objTotal.Readings.Keys);
+			Assert.Equal(new[] { 100.0, 110.0, 120.0 }, objTotal.Readings.Values);
+			LoggingFunction objMinimum = Saved("Main", "Site", ReadingsTypeEnum.Daily);
+			Assert.Equal(arDays, objMinimum.Readings.Keys);
+			Assert.Equal(new[] { 1.0, 2.0, 3.0 }, objMinimum.Readings.Values);
 		}
 
 		[Fact]
@@ -208,7 +233,7 @@ namespace WmrDriver.Tests
 				DataUnitsEnum.CubicMetres, MessageFormatEnum.Format2, arFlows, new PlugIn(), m_objHost, 1234.5f));
 			LoggingFunction objTotal = Saved("Main", "Site B", ReadingsTypeEnum.MeterIndex);
 			Assert.Equal(new[] { 1234.5 }, objTotal.Readings.Values);
-			Assert.Equal(dtStart.AddDays(1), objTotal.Readings.Keys[0]);
+			Assert.Equal(dtStart, objTotal.Readings.Keys[0]);
 			LoggingFunction objFlows = Saved("Main", "Site B", ReadingsTypeEnum.Flow);
 			Assert.Equal("Flow B", objFlows.Name);
 			Assert.Equal(arFlows[95], objFlows.Readings[dtStart.AddMinutes(15 * 95)]);
@@ -224,7 +249,7 @@ namespace WmrDriver.Tests
 			Assert.Equal(dtStart.AddDays(32), ((WMR_DataBlock)arTotals[1]).EndDate);
 
 			LoggingFunction objMeter = WmrDataManager.GetMeterLogData(1, arTotals, "Site B", DataUnitsEnum.CubicMetres);
-			Assert.Equal(new object[] { "Flow B", ReadingsTypeEnum.MeterIndex, 10.0 }, new object[] { objMeter.Name, objMeter.ReadingsType, objMeter.Readings[dtStart.AddDays(32)] });
+			Assert.Equal(new object[] { "Flow B", ReadingsTypeEnum.MeterIndex, 10.0 }, new object[] { objMeter.Name, objMeter.ReadingsType, objMeter.Readings[dtStart.AddDays(31)] });
 		}
 
 		[Fact]
