@@ -1,6 +1,7 @@
 namespace Valmebex.Logger.XiLog.Wmr
 {
 	using System;
+	using System.Globalization;
 	using Valmebex.Logger;
 	using Valmebex.Logger.Text;
 
@@ -133,9 +134,8 @@ namespace Valmebex.Logger.XiLog.Wmr
 
 			if (objResponse.Parameters.Length > 0)
 			{
-				// Convert.ToSingle uses the current culture, so a decimal point in the reply
-				// parses differently on machines whose culture uses a comma.
-				this.HighThresholdA = Convert.ToSingle(objResponse.Parameters[0]);
+				// Thresholds arrive with a decimal point, whatever the machine's culture.
+				this.HighThresholdA = Convert.ToSingle(objResponse.Parameters[0], CultureInfo.InvariantCulture);
 
 				if (objResponse.Parameters.Length > 1)
 				{
@@ -145,7 +145,7 @@ namespace Valmebex.Logger.XiLog.Wmr
 					
 					if (objResponse.Parameters.Length > 2)
 					{
-						this.LowThresholdA = Convert.ToSingle(objResponse.Parameters[2]);
+						this.LowThresholdA = Convert.ToSingle(objResponse.Parameters[2], CultureInfo.InvariantCulture);
 
 						if (objResponse.Parameters.Length > 3)
 						{
@@ -153,7 +153,7 @@ namespace Valmebex.Logger.XiLog.Wmr
 
 							if (objResponse.Parameters.Length > 4)
 							{
-								this.HighThresholdB = Convert.ToSingle(objResponse.Parameters[4]);
+								this.HighThresholdB = Convert.ToSingle(objResponse.Parameters[4], CultureInfo.InvariantCulture);
 
 								if (objResponse.Parameters.Length > 5)
 								{
@@ -161,7 +161,7 @@ namespace Valmebex.Logger.XiLog.Wmr
 
 									if (objResponse.Parameters.Length > 6)
 									{
-										this.LowThresholdB = Convert.ToSingle(objResponse.Parameters[6]);
+										this.LowThresholdB = Convert.ToSingle(objResponse.Parameters[6], CultureInfo.InvariantCulture);
 
 										if (objResponse.Parameters.Length > 7)
 										{

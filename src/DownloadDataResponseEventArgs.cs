@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using Valmebex.Logger;
 using Valmebex.Logger.XiLog.Wmr.DB;
 using Valmebex.Logger.Text;
@@ -82,7 +83,7 @@ namespace Valmebex.Logger.XiLog.Wmr
 								OneDayDataBlock.EndTime			= objResponse.Parameters[i++];
 								// The date must match dd/MM/yy exactly, for example "05/03/24";
 								// anything else throws and is rethrown as a read error.
-								OneDayDataBlock.EndDate		= DateTime.ParseExact(objResponse.Parameters[i++], "dd/MM/yy", null);
+								OneDayDataBlock.EndDate		= DateTime.ParseExact(objResponse.Parameters[i++], "dd/MM/yy", CultureInfo.InvariantCulture);
 								OneDayDataBlock.MeterIndex		= objResponse.Parameters[i++];
 								OneDayDataBlock.DailyFlowTotal	= objResponse.Parameters[i++];
 								OneDayDataBlock.MinimumFlow		= objResponse.Parameters[i++];
@@ -136,6 +137,7 @@ namespace Valmebex.Logger.XiLog.Wmr
 			m_strChannelIndex = "";
 			OneDayDataBlock = null;
 			m_arDataBlock = null;
+			bStart = true;
 		}
 
 		#endregion

@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Text;
 using System.Collections;
+using System.Globalization;
 using System.Xml;
 using System.Threading;
 using System.ComponentModel;
@@ -1288,7 +1289,7 @@ namespace Valmebex.Logger.XiLog.Wmr
 
             WMR_DataBlock objFlowTotalBlock = new WMR_DataBlock();
             // "G8" keeps up to 8 significant digits of the float total.
-            objFlowTotalBlock.MeterIndex = a_fltFlowTotal.ToString("G8");
+            objFlowTotalBlock.MeterIndex = a_fltFlowTotal.ToString("G8", CultureInfo.InvariantCulture);
 
             arTotalFlows.Add(objFlowTotalBlock);
 
@@ -1408,7 +1409,7 @@ namespace Valmebex.Logger.XiLog.Wmr
                                                   0);
 
                 dateStart = dateStart.AddDays(-1);
-                arFlowRates.Add(Convert.ToDouble(dataBlock.MeterIndex));
+                arFlowRates.Add(Convert.ToDouble(dataBlock.MeterIndex, CultureInfo.InvariantCulture));
                 totalLoggingFunction.AddLoggedDataBlock(dateStart, arFlowRates, totalLoggingFunction.DataUnits);
             }
             return totalLoggingFunction;
@@ -1452,7 +1453,7 @@ namespace Valmebex.Logger.XiLog.Wmr
                                                       0);
                     dateStart = dateStart.AddDays(-1);
 
-                    double dblMinFlow = Convert.ToDouble(dataBlock.MinimumFlow);
+                    double dblMinFlow = Convert.ToDouble(dataBlock.MinimumFlow, CultureInfo.InvariantCulture);
                     arFlowRates.Add(dblMinFlow); //line of data for today
                     dailyMinFlowLoggingFunction.AddLoggedDataBlock(dateStart,
                                                                    arFlowRates,

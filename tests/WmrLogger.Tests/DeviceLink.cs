@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -57,6 +58,23 @@ namespace WmrDriver.Tests
 			Device.Dispose();
 			try { m_objSocat.Kill(); m_objSocat.WaitForExit(2000); } catch (InvalidOperationException) { }
 			try { Directory.Delete(m_strFolder, true); } catch (IOException) { }
+		}
+	}
+
+	/// <summary>Runs a test, and the threads it starts, under a culture that writes decimals with a comma.</summary>
+	sealed class CommaCulture : IDisposable
+	{
+		private readonly CultureInfo m_objCulture = CultureInfo.CurrentCulture;
+
+		public CommaCulture()
+		{
+			CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+		}
+
+		public void Dispose()
+		{
+			CultureInfo.CurrentCulture = m_objCulture;
+			CultureInfo.DefaultThreadCurrentCulture = null;
 		}
 	}
 

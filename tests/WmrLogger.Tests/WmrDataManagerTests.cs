@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using PrimeWorks.CommonData;
 using PrimeWorks.CommonLib;
@@ -205,22 +206,26 @@ namespace WmrDriver.Tests
 		[Fact]
 		public void EachBlocksMeterIndexAndDailyMinimumAreSavedOnceAtTheDayBeforeItsEndDate()
 		{
-			var arBlocks = new ArrayList();
-			foreach (int intDay in new[] { 0, 1, 2 })
+			// The values as the logger sends them, with a decimal point, read on a machine that writes a comma.
+			using (new CommaCulture())
 			{
-				arBlocks.Add(new WMR_DataBlock { EndDate = new DateTime(2025, 9, 2 + intDay, 0, 15, 0), MeterIndex = (100 + 10 * intDay).ToString(), MinimumFlow = (1 + intDay).ToString() });
+				var arBlocks = new ArrayList();
+				foreach (int intDay in new[] { 0, 1, 2 })
+				{
+					arBlocks.Add(new WMR_DataBlock { EndDate = new DateTime(2025, 9, 2 + intDay, 0, 15, 0), MeterIndex = (100.5 + 10 * intDay).ToString(CultureInfo.InvariantCulture), MinimumFlow = (1.5 + intDay).ToString(CultureInfo.InvariantCulture) });
+				}
+
+				Assert.True(WmrDataManager.SaveMeterIndexTotal("A", arBlocks, DataUnitsEnum.CubicMetres, "Site", "Main", new PlugIn(), m_objHost));
+				Assert.True(WmrDataManager.SaveDailyMinimumValues("B", arBlocks, DataUnitsEnum.LitresPerSecond, "Site", "Main", new PlugIn(), m_objHost));
+
+				DateTime[] arDays = { new DateTime(2025, 9, 1), new DateTime(2025, 9, 2), new DateTime(2025, 9, 3) };
+				LoggingFunction objTotal = Saved("Main", "Site", ReadingsTypeEnum.MeterIndex);
+				Assert.Equal(arDays, objTotal.Readings.Keys);
+				Assert.Equal(new[] { 100.5, 110.5, 120.5 }, objTotal.Readings.Values);
+				LoggingFunction objMinimum = Saved("Main", "Site", ReadingsTypeEnum.Daily);
+				Assert.Equal(arDays, objMinimum.Readings.Keys);
+				Assert.Equal(new[] { 1.5, 2.5, 3.5 }, objMinimum.Readings.Values);
 			}
-
-			Assert.True(WmrDataManager.SaveMeterIndexTotal("A", arBlocks, DataUnitsEnum.CubicMetres, "Site", "Main", new PlugIn(), m_objHost));
-			Assert.True(WmrDataManager.SaveDailyMinimumValues("B", arBlocks, DataUnitsEnum.LitresPerSecond, "Site", "Main", new PlugIn(), m_objHost));
-
-			DateTime[] arDays = { new DateTime(2025, 9, 1), new DateTime(2025, 9, 2), new DateTime(2025, 9, 3) };
-			LoggingFunction objTotal = Saved("Main", "Site", ReadingsTypeEnum.MeterIndex);
-			Assert.Equal(arDays, objTotal.Readings.Keys);
-			Assert.Equal(new[] { 100.0, 110.0, 120.0 }, objTotal.Readings.Values);
-			LoggingFunction objMinimum = Saved("Main", "Site", ReadingsTypeEnum.Daily);
-			Assert.Equal(arDays, objMinimum.Readings.Keys);
-			Assert.Equal(new[] { 1.0, 2.0, 3.0 }, objMinimum.Readings.Values);
 		}
 
 		[Fact]

@@ -103,6 +103,7 @@ namespace WmrDriver.Tests
 		[Fact]
 		public void DigitalEventTriggersAreSetAndReadBack()
 		{
+			using (new CommaCulture())
 			using (var objLink = new DeviceLink())
 			{
 				WmrLogger objLogger = objLink.Connect();
@@ -268,6 +269,15 @@ namespace WmrDriver.Tests
 				Assert.True(objLogger.ClearLoggedData());
 				Assert.Throws<TextLoggerResponseException>(() => objLogger.DownloadFloatingPointData("A", dtDay, dtDay, out arBlocks));
 			}
+
+			// Args that failed on a bad flow value read the next reply whole once cleared.
+			var objGood = new TextLoggerResponseEventArgs("DDF", new[] { "A", "00:00", "05/03/24", "1", "2", "3", "4", "5" }, "", "");
+			var objBad = new TextLoggerResponseEventArgs("DDF", new[] { "A", "00:00", "05/03/24", "1", "2", "3", "4", "x" }, "", "");
+			var objArgs = new DownloadDataResponseEventArgs(objGood);
+			Assert.ThrowsAny<Exception>(() => ((ILoggerResponseEventArgs)objArgs).ParseResponse(objBad, null));
+			((ILoggerResponseEventArgs)objArgs).Clear();
+			((ILoggerResponseEventArgs)objArgs).ParseResponse(objGood, null);
+			Assert.Equal(new DateTime(2024, 3, 5), ((WMR_DataBlock)Assert.Single(objArgs.DataBlock)).EndDate);
 		}
 
 		[Fact]
