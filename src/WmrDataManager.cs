@@ -485,9 +485,7 @@ namespace Valmebex.Logger.XiLog.Wmr
                                         // start used for channel A.
                                         dateChannelA = dateChannelB;
                                         SetValue(1);
-                                        // intCount is 0 here, so the bar maximum becomes 0 while
-                                        // channel B is being read.
-                                        SetMaximum(intCount);
+                                        SetMaximum(30);
                                         SetText(resourceManager.GetString("srReadingChannelB"));
                                         bool isDownLoadingB = true;
                                         while (isDownLoadingB)
@@ -572,9 +570,8 @@ namespace Valmebex.Logger.XiLog.Wmr
                                     SetMaximum(intDays + 2);
                                     IncrementBar();
                                     SetText(resourceManager.GetString("srReadingChannelA"));
-                                    // Channel A compares by date only, while channel B compares
-                                    // whole DateTime values, so a time of day in the dates can
-                                    // change whether the last day is read.
+                                    // Both channels compare by date only, so a time of day in the
+                                    // dates does not change whether the last day is read.
                                     while (dateChannelA.Date <= dateTo.Date)
                                     {
                                         bool downloadA = a_objWmrLogger.DownloadFloatingPointData("A",
@@ -647,7 +644,7 @@ namespace Valmebex.Logger.XiLog.Wmr
                                         SetMaximum(intDays + 2);
                                         IncrementBar();
                                         SetText(resourceManager.GetString("srReadingChannelB"));
-                                        while (dateChannelB <= dateTo)
+                                        while (dateChannelB.Date <= dateTo.Date)
                                         {
                                             bool downloadB = a_objWmrLogger.DownloadFloatingPointData("B",
                                                                                                       dateChannelB,
