@@ -930,8 +930,8 @@ namespace Valmebex.Logger.XiLog.Wmr
                         IncrementBar();
                         IncrementBar();
 
-                        ((XiLogWMRChannelConfig)a_objWmrConfig.Channels[0]).PIR = (Double)objCCDValues.PIR_A;
-                        ((XiLogWMRChannelConfig)a_objWmrConfig.Channels[1]).PIR = (Double)objCCDValues.PIR_B;
+                        ((XiLogWMRChannelConfig)a_objWmrConfig.Channels[0]).PIR = objCCDValues.PIR_A;
+                        ((XiLogWMRChannelConfig)a_objWmrConfig.Channels[1]).PIR = objCCDValues.PIR_B;
                         ((XiLogWMRChannelConfig)a_objWmrConfig.Channels[0]).FlashFire = objCCDValues.FlashFire_A;
                         ((XiLogWMRChannelConfig)a_objWmrConfig.Channels[1]).FlashFire = objCCDValues.FlashFire_B;
                         ((XiLogWMRChannelConfig)a_objWmrConfig.Channels[0]).FRM = objCCDValues.FRM_A;
@@ -1061,17 +1061,17 @@ namespace Valmebex.Logger.XiLog.Wmr
                 {
                     case 0:
                         a_objWMRLoggingFunctionConfig[index].ReadingsType = new ReadingsType(ReadingsTypeEnum.Flow);
-                        a_objWMRLoggingFunctionConfig[index].DataUnits = new DataUnitsType((DataUnitsEnum)(int)a_objWMRConfig.FlowRateUnits);
+                        a_objWMRLoggingFunctionConfig[index].DataUnits = new DataUnitsType((DataUnitsEnum)a_objWMRConfig.FlowRateUnits);
                         a_objWMRLoggingFunctionConfig[index].DataInterval = new TimeSpan(0, 15, 0);
                         break;
                     case 1:
                         a_objWMRLoggingFunctionConfig[index].ReadingsType = new ReadingsType(ReadingsTypeEnum.Daily);
-                        a_objWMRLoggingFunctionConfig[index].DataUnits = new DataUnitsType((DataUnitsEnum)(int)a_objWMRConfig.FlowRateUnits);
+                        a_objWMRLoggingFunctionConfig[index].DataUnits = new DataUnitsType((DataUnitsEnum)a_objWMRConfig.FlowRateUnits);
                         a_objWMRLoggingFunctionConfig[index].DataInterval = new TimeSpan(1, 0, 0, 0);
                         break;
                     case 2:
                         a_objWMRLoggingFunctionConfig[index].ReadingsType = new ReadingsType(ReadingsTypeEnum.MeterIndex);
-                        a_objWMRLoggingFunctionConfig[index].DataUnits = new DataUnitsType((DataUnitsEnum)(int)a_objWMRConfig.FlowTotalUnits);
+                        a_objWMRLoggingFunctionConfig[index].DataUnits = new DataUnitsType((DataUnitsEnum)a_objWMRConfig.FlowTotalUnits);
                         a_objWMRLoggingFunctionConfig[index].DataInterval = new TimeSpan(1, 0, 0, 0);
                         break;
                 }

@@ -39,8 +39,8 @@ namespace Valmebex.Logger.XiLog.Wmr
 		{
 			// Add and remove change the handler stored on the response object, so subscribers live
 			// as long as that response entry.
-			add { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.Alarm)).OnLoggerResponseReceivedHandler = Delegate.Combine(((LoggerResponse)GetWmrResponse(WmrCommandFlags.Alarm)).OnLoggerResponseReceivedHandler, value); }
-			remove { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.Alarm)).OnLoggerResponseReceivedHandler = Delegate.Remove(((LoggerResponse)GetWmrResponse(WmrCommandFlags.Alarm)).OnLoggerResponseReceivedHandler, value); }
+			add { GetWmrResponse(WmrCommandFlags.Alarm).OnLoggerResponseReceivedHandler = Delegate.Combine(GetWmrResponse(WmrCommandFlags.Alarm).OnLoggerResponseReceivedHandler, value); }
+			remove { GetWmrResponse(WmrCommandFlags.Alarm).OnLoggerResponseReceivedHandler = Delegate.Remove(GetWmrResponse(WmrCommandFlags.Alarm).OnLoggerResponseReceivedHandler, value); }
 		}
 
 
@@ -119,8 +119,8 @@ namespace Valmebex.Logger.XiLog.Wmr
 
 		public event HardwareLineResponseReceivedHandler HardwareLineResponseReceived
 		{
-			add { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.HardwareLineToggle)).OnLoggerResponseReceivedHandler = Delegate.Combine(((LoggerResponse)GetWmrResponse(WmrCommandFlags.HardwareLineToggle)).OnLoggerResponseReceivedHandler, value); }
-			remove { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.HardwareLineToggle)).OnLoggerResponseReceivedHandler = Delegate.Remove(((LoggerResponse)GetWmrResponse(WmrCommandFlags.HardwareLineToggle)).OnLoggerResponseReceivedHandler, value); }
+			add { GetWmrResponse(WmrCommandFlags.HardwareLineToggle).OnLoggerResponseReceivedHandler = Delegate.Combine(GetWmrResponse(WmrCommandFlags.HardwareLineToggle).OnLoggerResponseReceivedHandler, value); }
+			remove { GetWmrResponse(WmrCommandFlags.HardwareLineToggle).OnLoggerResponseReceivedHandler = Delegate.Remove(GetWmrResponse(WmrCommandFlags.HardwareLineToggle).OnLoggerResponseReceivedHandler, value); }
 		}
 		#endregion
 
@@ -133,8 +133,8 @@ namespace Valmebex.Logger.XiLog.Wmr
 
 		public event WmrMessageResponseReceivedEventHandler TestMessageResponseReceived
 		{
-			add { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.ForceTestMessage)).OnLoggerResponseReceivedHandler = Delegate.Combine(((LoggerResponse)GetWmrResponse(WmrCommandFlags.ForceTestMessage)).OnLoggerResponseReceivedHandler, value); }
-			remove { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.ForceTestMessage)).OnLoggerResponseReceivedHandler = Delegate.Remove(((LoggerResponse)GetWmrResponse(WmrCommandFlags.ForceTestMessage)).OnLoggerResponseReceivedHandler, value); }
+			add { GetWmrResponse(WmrCommandFlags.ForceTestMessage).OnLoggerResponseReceivedHandler = Delegate.Combine(GetWmrResponse(WmrCommandFlags.ForceTestMessage).OnLoggerResponseReceivedHandler, value); }
+			remove { GetWmrResponse(WmrCommandFlags.ForceTestMessage).OnLoggerResponseReceivedHandler = Delegate.Remove(GetWmrResponse(WmrCommandFlags.ForceTestMessage).OnLoggerResponseReceivedHandler, value); }
 		}
 		#endregion
 
@@ -147,8 +147,8 @@ namespace Valmebex.Logger.XiLog.Wmr
 
 		public event BasicOperatingParametersResponseReceivedHandler BasicOperatingParametersResponseReceived
 		{
-			add { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadOperatingParams)).OnLoggerResponseReceivedHandler = Delegate.Combine(((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadOperatingParams)).OnLoggerResponseReceivedHandler, value); }
-			remove { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadOperatingParams)).OnLoggerResponseReceivedHandler = Delegate.Remove(((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadOperatingParams)).OnLoggerResponseReceivedHandler, value); }
+			add { GetWmrResponse(WmrCommandFlags.ReadOperatingParams).OnLoggerResponseReceivedHandler = Delegate.Combine(GetWmrResponse(WmrCommandFlags.ReadOperatingParams).OnLoggerResponseReceivedHandler, value); }
+			remove { GetWmrResponse(WmrCommandFlags.ReadOperatingParams).OnLoggerResponseReceivedHandler = Delegate.Remove(GetWmrResponse(WmrCommandFlags.ReadOperatingParams).OnLoggerResponseReceivedHandler, value); }
 		}
 		#endregion
 
@@ -161,8 +161,8 @@ namespace Valmebex.Logger.XiLog.Wmr
 
 		public event DownloadDataResponseReceivedHandler DownloadDataResponseReceived
 		{
-			add { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.DownloadData)).OnLoggerResponseReceivedHandler = Delegate.Combine(((LoggerResponse)GetWmrResponse(WmrCommandFlags.DownloadData)).OnLoggerResponseReceivedHandler, value); }
-			remove { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.DownloadData)).OnLoggerResponseReceivedHandler = Delegate.Remove(((LoggerResponse)GetWmrResponse(WmrCommandFlags.DownloadData)).OnLoggerResponseReceivedHandler, value); }
+			add { GetWmrResponse(WmrCommandFlags.DownloadData).OnLoggerResponseReceivedHandler = Delegate.Combine(GetWmrResponse(WmrCommandFlags.DownloadData).OnLoggerResponseReceivedHandler, value); }
+			remove { GetWmrResponse(WmrCommandFlags.DownloadData).OnLoggerResponseReceivedHandler = Delegate.Remove(GetWmrResponse(WmrCommandFlags.DownloadData).OnLoggerResponseReceivedHandler, value); }
 		}
 		#endregion
 
@@ -177,8 +177,8 @@ namespace Valmebex.Logger.XiLog.Wmr
 		{
 			// Handlers are attached only to the ReadFlowIndexA response. Flow Index B responses do
 			// not raise this event.
-			add { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadFlowIndexA)).OnLoggerResponseReceivedHandler = Delegate.Combine(((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadFlowIndexA)).OnLoggerResponseReceivedHandler, value); }
-			remove { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadFlowIndexA)).OnLoggerResponseReceivedHandler = Delegate.Remove(((LoggerResponse)GetWmrResponse(WmrCommandFlags.ReadFlowIndexA)).OnLoggerResponseReceivedHandler, value); }
+			add { GetWmrResponse(WmrCommandFlags.ReadFlowIndexA).OnLoggerResponseReceivedHandler = Delegate.Combine(GetWmrResponse(WmrCommandFlags.ReadFlowIndexA).OnLoggerResponseReceivedHandler, value); }
+			remove { GetWmrResponse(WmrCommandFlags.ReadFlowIndexA).OnLoggerResponseReceivedHandler = Delegate.Remove(GetWmrResponse(WmrCommandFlags.ReadFlowIndexA).OnLoggerResponseReceivedHandler, value); }
 		}
 		#endregion
 
@@ -191,8 +191,8 @@ namespace Valmebex.Logger.XiLog.Wmr
 
 		public event BatteryFailVoltsResponseReceivedHandler BatteryFailVoltsResponseReceived
 		{
-			add { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.BatteryFailVolts)).OnLoggerResponseReceivedHandler = Delegate.Combine(((LoggerResponse)GetWmrResponse(WmrCommandFlags.BatteryFailVolts)).OnLoggerResponseReceivedHandler, value); }
-			remove { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.BatteryFailVolts)).OnLoggerResponseReceivedHandler = Delegate.Remove(((LoggerResponse)GetWmrResponse(WmrCommandFlags.BatteryFailVolts)).OnLoggerResponseReceivedHandler, value); }
+			add { GetWmrResponse(WmrCommandFlags.BatteryFailVolts).OnLoggerResponseReceivedHandler = Delegate.Combine(GetWmrResponse(WmrCommandFlags.BatteryFailVolts).OnLoggerResponseReceivedHandler, value); }
+			remove { GetWmrResponse(WmrCommandFlags.BatteryFailVolts).OnLoggerResponseReceivedHandler = Delegate.Remove(GetWmrResponse(WmrCommandFlags.BatteryFailVolts).OnLoggerResponseReceivedHandler, value); }
 		}
 		#endregion
 
@@ -205,8 +205,8 @@ namespace Valmebex.Logger.XiLog.Wmr
 
 		public event MessageTransmitTimeResponseReceivedHandler MessageTransmitTimeResponseReceived
 		{
-			add { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.MessageTransmitTime)).OnLoggerResponseReceivedHandler = Delegate.Combine(((LoggerResponse)GetWmrResponse(WmrCommandFlags.MessageTransmitTime)).OnLoggerResponseReceivedHandler, value); }
-			remove { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.MessageTransmitTime)).OnLoggerResponseReceivedHandler = Delegate.Remove(((LoggerResponse)GetWmrResponse(WmrCommandFlags.MessageTransmitTime)).OnLoggerResponseReceivedHandler, value); }
+			add { GetWmrResponse(WmrCommandFlags.MessageTransmitTime).OnLoggerResponseReceivedHandler = Delegate.Combine(GetWmrResponse(WmrCommandFlags.MessageTransmitTime).OnLoggerResponseReceivedHandler, value); }
+			remove { GetWmrResponse(WmrCommandFlags.MessageTransmitTime).OnLoggerResponseReceivedHandler = Delegate.Remove(GetWmrResponse(WmrCommandFlags.MessageTransmitTime).OnLoggerResponseReceivedHandler, value); }
 		}
 		#endregion
 
@@ -219,8 +219,8 @@ namespace Valmebex.Logger.XiLog.Wmr
 
 		public event ChannelConfigurationDigitalResponseReceivedHandler ChannelConfigurationDigitalResponseReceived
 		{
-			add { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.ChannelConfigurationDigital)).OnLoggerResponseReceivedHandler = Delegate.Combine(((LoggerResponse)GetWmrResponse(WmrCommandFlags.ChannelConfigurationDigital)).OnLoggerResponseReceivedHandler, value); }
-			remove { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.ChannelConfigurationDigital)).OnLoggerResponseReceivedHandler = Delegate.Remove(((LoggerResponse)GetWmrResponse(WmrCommandFlags.ChannelConfigurationDigital)).OnLoggerResponseReceivedHandler, value); }
+			add { GetWmrResponse(WmrCommandFlags.ChannelConfigurationDigital).OnLoggerResponseReceivedHandler = Delegate.Combine(GetWmrResponse(WmrCommandFlags.ChannelConfigurationDigital).OnLoggerResponseReceivedHandler, value); }
+			remove { GetWmrResponse(WmrCommandFlags.ChannelConfigurationDigital).OnLoggerResponseReceivedHandler = Delegate.Remove(GetWmrResponse(WmrCommandFlags.ChannelConfigurationDigital).OnLoggerResponseReceivedHandler, value); }
 		}
 		#endregion
 
@@ -233,8 +233,8 @@ namespace Valmebex.Logger.XiLog.Wmr
 
 		public event DigitalEventTriggerResponseReceivedHandler DigitalEventTriggerResponseReceived
 		{
-			add { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.DigitalEventTrigger)).OnLoggerResponseReceivedHandler = Delegate.Combine(((LoggerResponse)GetWmrResponse(WmrCommandFlags.DigitalEventTrigger)).OnLoggerResponseReceivedHandler, value); }
-			remove { ((LoggerResponse)GetWmrResponse(WmrCommandFlags.DigitalEventTrigger)).OnLoggerResponseReceivedHandler = Delegate.Remove(((LoggerResponse)GetWmrResponse(WmrCommandFlags.DigitalEventTrigger)).OnLoggerResponseReceivedHandler, value); }
+			add { GetWmrResponse(WmrCommandFlags.DigitalEventTrigger).OnLoggerResponseReceivedHandler = Delegate.Combine(GetWmrResponse(WmrCommandFlags.DigitalEventTrigger).OnLoggerResponseReceivedHandler, value); }
+			remove { GetWmrResponse(WmrCommandFlags.DigitalEventTrigger).OnLoggerResponseReceivedHandler = Delegate.Remove(GetWmrResponse(WmrCommandFlags.DigitalEventTrigger).OnLoggerResponseReceivedHandler, value); }
 		}
 		#endregion
 
@@ -247,10 +247,10 @@ namespace Valmebex.Logger.XiLog.Wmr
 
 		public event _10BitWMRMessageResponseReceivedHandler _10BitWMRMessageResponseReceived
 		{
-			// Indexes the response table directly with the flag cast to LoggerCommandFlags,
-			// without the TextLoggerResponse cast used by the other events.
-			add { m_objResponses[(LoggerCommandFlags)WmrCommandFlags._10BitWMRBinaryMessage].OnLoggerResponseReceivedHandler = Delegate.Combine(m_objResponses[(LoggerCommandFlags)WmrCommandFlags._10BitWMRBinaryMessage].OnLoggerResponseReceivedHandler, value); }
-			remove { m_objResponses[(LoggerCommandFlags)WmrCommandFlags._10BitWMRBinaryMessage].OnLoggerResponseReceivedHandler = Delegate.Remove(m_objResponses[(LoggerCommandFlags)WmrCommandFlags._10BitWMRBinaryMessage].OnLoggerResponseReceivedHandler, value); }
+			// Indexes the response table directly: the binary report response is not a
+			// TextLoggerResponse, so GetWmrResponse would give null for it.
+			add { m_objResponses[WmrCommandFlags._10BitWMRBinaryMessage].OnLoggerResponseReceivedHandler = Delegate.Combine(m_objResponses[WmrCommandFlags._10BitWMRBinaryMessage].OnLoggerResponseReceivedHandler, value); }
+			remove { m_objResponses[WmrCommandFlags._10BitWMRBinaryMessage].OnLoggerResponseReceivedHandler = Delegate.Remove(m_objResponses[WmrCommandFlags._10BitWMRBinaryMessage].OnLoggerResponseReceivedHandler, value); }
 		}
 		#endregion
 
