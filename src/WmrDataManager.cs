@@ -778,10 +778,9 @@ namespace Valmebex.Logger.XiLog.Wmr
     {
         bool blnOK = false;
         DateTime date = a_dtStart;
-        DateTime date2 = a_dtEnd;
         // One immediate transmission request is made per day, inclusive of both end dates; the
         // first refusal stops the loop, and true means at least one request was accepted.
-        while (date.Date <= date2.Date)
+        while (date.Date <= a_dtEnd.Date)
         {
             LanguageConversion languageConversion = new LanguageConversion();
             if (!a_objWmrLogger.RequestImmediateTransmission(a_strChannel,
@@ -942,7 +941,7 @@ namespace Valmebex.Logger.XiLog.Wmr
 
                         IncrementBar();
                         TimeSpan tsTime;
-                        bool blnSMSResp; ;
+                        bool blnSMSResp;
                         a_objWmrLogger.GetMessageReceiveTime(out tsTime, out blnSMSResp);
                         IncrementBar();
                         // The year 3000 is only a holder for the date part; just the hour and
@@ -1388,11 +1387,11 @@ namespace Valmebex.Logger.XiLog.Wmr
 
             if (a_strChannel == "A")
             {
-                totalLoggingFunction.Name = String.Format("{0}", resourceManager.GetString("srFlowA"));
+                totalLoggingFunction.Name = resourceManager.GetString("srFlowA");
             }
             else
             {
-                totalLoggingFunction.Name = String.Format("{0}", resourceManager.GetString("srFlowB"));
+                totalLoggingFunction.Name = resourceManager.GetString("srFlowB");
             }
 
             foreach (WMR_DataBlock dataBlock in a_objLoggedData)
@@ -1432,11 +1431,11 @@ namespace Valmebex.Logger.XiLog.Wmr
                 dailyMinFlowLoggingFunction.Type = LoggingFunctionEnum.VirtualFunction;
                 if (a_strChannel == "A")
                 {
-                    dailyMinFlowLoggingFunction.Name = String.Format("{0}", resourceManager.GetString("srFlowA"));
+                    dailyMinFlowLoggingFunction.Name = resourceManager.GetString("srFlowA");
                 }
                 else
                 {
-                    dailyMinFlowLoggingFunction.Name = String.Format("{0}", resourceManager.GetString("srFlowB"));
+                    dailyMinFlowLoggingFunction.Name = resourceManager.GetString("srFlowB");
                 }
 
                 foreach (WMR_DataBlock dataBlock in a_objLoggedData)
