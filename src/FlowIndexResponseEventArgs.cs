@@ -9,18 +9,18 @@ namespace Valmebex.Logger.XiLog.Wmr
 	/// </summary>
 	public class FlowIndexResponseEventArgs : TextLoggerResponseEventArgs, ILoggerResponseEventArgs
 	{
-		private long			m_intTotalVolume =0;
+		private long			m_lngTotalVolume =0;
 		private int				m_intChannel	 =0;	// 0 = FIA, 1 = FIB
 
 		public long TotalVolume
 		{
 			get
 			{
-				return(m_intTotalVolume);
+				return(m_lngTotalVolume);
 			}
 			set
 			{
-				m_intTotalVolume = value;
+				m_lngTotalVolume = value;
 			}
 		}
 
@@ -54,9 +54,8 @@ namespace Valmebex.Logger.XiLog.Wmr
 		{
 			bool blnReturn = true;
 			TextLoggerResponseEventArgs objResponse = objLoggerResponseEventArgs as TextLoggerResponseEventArgs;
-			string command = objResponse.Command;
 		
-			switch(command)
+			switch(objResponse.Command)
 			{
 				case "FIA":
 					if (objResponse.Parameters.Length > 0)

@@ -878,19 +878,19 @@ namespace Valmebex.Logger.XiLog.Wmr
                     int intTransTime;
                     int intPeriod;
 
-                    XiLogWMRLoggerConfig a_objWmrConfig = null;
+                    XiLogWMRLoggerConfig objWmrConfig = null;
 
-                    WmrDataManager.CreatWMRLoggerConfig(ref a_objWmrConfig);
+                    WmrDataManager.CreatWMRLoggerConfig(ref objWmrConfig);
                     IncrementBar();
                     if (a_objWmrLogger.Connect(a_this, a_objWmrLogger.SerialPort.Settings.Port))
                     {
                         SetText(resourceManager.GetString("srReadConfig"));
                         IncrementBar();
-                        a_objWmrConfig.HardwareVersion = a_objWmrLogger.HardwareVersion;
-                        a_objWmrConfig.SoftwareVersion = a_objWmrLogger.SoftwareVersion;
-                        a_objWmrConfig.SerialNumber = a_objWmrLogger.SerialNumber;
-                        a_objWmrConfig.LoggerDescription = a_objWmrLogger.LoggerDescription;
-                        a_objWmrConfig.LoggerFamily = a_objWmrLogger.LoggerFamilyName;
+                        objWmrConfig.HardwareVersion = a_objWmrLogger.HardwareVersion;
+                        objWmrConfig.SoftwareVersion = a_objWmrLogger.SoftwareVersion;
+                        objWmrConfig.SerialNumber = a_objWmrLogger.SerialNumber;
+                        objWmrConfig.LoggerDescription = a_objWmrLogger.LoggerDescription;
+                        objWmrConfig.LoggerFamily = a_objWmrLogger.LoggerFamilyName;
                         IncrementBar();
 
                         string strSiteName, strMeterA, strVirtualSite, strMeterB, strHostNumber;
@@ -902,10 +902,10 @@ namespace Valmebex.Logger.XiLog.Wmr
                                                                    out strWaitTime,
                                                                    out intGMTOffset);
                         IncrementBar();
-                        a_objWmrConfig.HostNumber = strHostNumber;
+                        objWmrConfig.HostNumber = strHostNumber;
                         // The wait-time value returned by the logger is stored in AlarmNumber.
-                        a_objWmrConfig.AlarmNumber = strWaitTime;
-                        a_objWmrConfig.PhoneNumber = "";
+                        objWmrConfig.AlarmNumber = strWaitTime;
+                        objWmrConfig.PhoneNumber = "";
 
                         IncrementBar();
                         ChannelConfigurationDigitalResponseEventArgs objCCDValues;
@@ -913,31 +913,31 @@ namespace Valmebex.Logger.XiLog.Wmr
 
 
                         IncrementBar();
-                        a_objWmrConfig.FlowTotalUnits = objCCDValues.FlowTotalUnits;
-                        a_objWmrConfig.SMSReportFlag = objCCDValues.SMSReportFlag;
-                        a_objWmrConfig.MinFlowRateWindow = Convert.ToDateTime(objCCDValues.MinFlowRateWindow);
-                        a_objWmrConfig.ReportType = objCCDValues.ReportType;
-                        a_objWmrConfig.FlowRateUnits = objCCDValues.FlowRateUnits;
-                        a_objWmrConfig.SensorType = objCCDValues.SensorType;
+                        objWmrConfig.FlowTotalUnits = objCCDValues.FlowTotalUnits;
+                        objWmrConfig.SMSReportFlag = objCCDValues.SMSReportFlag;
+                        objWmrConfig.MinFlowRateWindow = Convert.ToDateTime(objCCDValues.MinFlowRateWindow);
+                        objWmrConfig.ReportType = objCCDValues.ReportType;
+                        objWmrConfig.FlowRateUnits = objCCDValues.FlowRateUnits;
+                        objWmrConfig.SensorType = objCCDValues.SensorType;
                         IncrementBar();
-                        a_objWmrConfig.SiteName = strSiteName;
-                        a_objWmrConfig.MeterNumberA = strMeterA;
-                        a_objWmrConfig.VirtualSiteName = strVirtualSite;
+                        objWmrConfig.SiteName = strSiteName;
+                        objWmrConfig.MeterNumberA = strMeterA;
+                        objWmrConfig.VirtualSiteName = strVirtualSite;
                         // Sensor type 12 marks a logger with a second, virtual site for channel B.
-                        a_objWmrConfig.HasVirtualSite = (objCCDValues.SensorType == 12);
-                        a_objWmrConfig.MeterNumberB = strMeterB;
+                        objWmrConfig.HasVirtualSite = (objCCDValues.SensorType == 12);
+                        objWmrConfig.MeterNumberB = strMeterB;
                         IncrementBar();
                         IncrementBar();
 
-                        ((XiLogWMRChannelConfig)a_objWmrConfig.Channels[0]).PIR = objCCDValues.PIR_A;
-                        ((XiLogWMRChannelConfig)a_objWmrConfig.Channels[1]).PIR = objCCDValues.PIR_B;
-                        ((XiLogWMRChannelConfig)a_objWmrConfig.Channels[0]).FlashFire = objCCDValues.FlashFire_A;
-                        ((XiLogWMRChannelConfig)a_objWmrConfig.Channels[1]).FlashFire = objCCDValues.FlashFire_B;
-                        ((XiLogWMRChannelConfig)a_objWmrConfig.Channels[0]).FRM = objCCDValues.FRM_A;
-                        ((XiLogWMRChannelConfig)a_objWmrConfig.Channels[1]).FRM = objCCDValues.FRM_B;
+                        ((XiLogWMRChannelConfig)objWmrConfig.Channels[0]).PIR = objCCDValues.PIR_A;
+                        ((XiLogWMRChannelConfig)objWmrConfig.Channels[1]).PIR = objCCDValues.PIR_B;
+                        ((XiLogWMRChannelConfig)objWmrConfig.Channels[0]).FlashFire = objCCDValues.FlashFire_A;
+                        ((XiLogWMRChannelConfig)objWmrConfig.Channels[1]).FlashFire = objCCDValues.FlashFire_B;
+                        ((XiLogWMRChannelConfig)objWmrConfig.Channels[0]).FRM = objCCDValues.FRM_A;
+                        ((XiLogWMRChannelConfig)objWmrConfig.Channels[1]).FRM = objCCDValues.FRM_B;
 
-                        ((XiLogWMRChannelConfig)a_objWmrConfig.Channels[0]).MeterFlowIndex = a_objWmrLogger.GetFlowIndex("A");
-                        ((XiLogWMRChannelConfig)a_objWmrConfig.Channels[1]).MeterFlowIndex = a_objWmrLogger.GetFlowIndex("B");
+                        ((XiLogWMRChannelConfig)objWmrConfig.Channels[0]).MeterFlowIndex = a_objWmrLogger.GetFlowIndex("A");
+                        ((XiLogWMRChannelConfig)objWmrConfig.Channels[1]).MeterFlowIndex = a_objWmrLogger.GetFlowIndex("B");
 
                         IncrementBar();
                         TimeSpan tsTime;
@@ -946,67 +946,67 @@ namespace Valmebex.Logger.XiLog.Wmr
                         IncrementBar();
                         // The year 3000 is only a holder for the date part; just the hour and
                         // minute have meaning.
-                        a_objWmrConfig.MessageReceiveTime = new DateTime(3000,
-                                                                         1,
-                                                                         1,
-                                                                         tsTime.Hours,
-                                                                         tsTime.Minutes,
-                                                                         0,
-                                                                         0);
-                        a_objWmrConfig.EnableSMSReceipt = blnSMSResp;
+                        objWmrConfig.MessageReceiveTime = new DateTime(3000,
+                                                                       1,
+                                                                       1,
+                                                                       tsTime.Hours,
+                                                                       tsTime.Minutes,
+                                                                       0,
+                                                                       0);
+                        objWmrConfig.EnableSMSReceipt = blnSMSResp;
                         IncrementBar();
                         a_objWmrLogger.GetMessageTransmitTime(out tsTime, out intPeriod, out intTransTime);
                         IncrementBar();
-                        a_objWmrConfig.MessageTransmitTime = new DateTime(3000,
-                                                                          1,
-                                                                          1,
-                                                                          tsTime.Hours,
-                                                                          tsTime.Minutes,
-                                                                          0,
-                                                                          0);
-                        a_objWmrConfig.Period = intPeriod;
-                        a_objWmrConfig.Day = intTransTime;
+                        objWmrConfig.MessageTransmitTime = new DateTime(3000,
+                                                                        1,
+                                                                        1,
+                                                                        tsTime.Hours,
+                                                                        tsTime.Minutes,
+                                                                        0,
+                                                                        0);
+                        objWmrConfig.Period = intPeriod;
+                        objWmrConfig.Day = intTransTime;
                         IncrementBar();
                         DigitalEventTriggerResponseEventArgs objEventTriggers;
                         a_objWmrLogger.GetDigitalEventTriggers(out objEventTriggers);
                         IncrementBar();
 
-                        a_objWmrConfig.HighAlarmA = objEventTriggers.HighThresholdA;
-                        a_objWmrConfig.LowAlarmA = objEventTriggers.LowThresholdA;
-                        a_objWmrConfig.HighAlarmB = objEventTriggers.HighThresholdB;
-                        a_objWmrConfig.LowAlarmB = objEventTriggers.LowThresholdB;
+                        objWmrConfig.HighAlarmA = objEventTriggers.HighThresholdA;
+                        objWmrConfig.LowAlarmA = objEventTriggers.LowThresholdA;
+                        objWmrConfig.HighAlarmB = objEventTriggers.HighThresholdB;
+                        objWmrConfig.LowAlarmB = objEventTriggers.LowThresholdB;
 
-                        a_objWmrConfig.EnableHighAlarmA = objEventTriggers.HighAEnabled;
-                        a_objWmrConfig.EnableLowAlarmA = objEventTriggers.LowAEnabled;
-                        a_objWmrConfig.EnableHighAlarmB = objEventTriggers.HighBEnabled;
-                        a_objWmrConfig.EnableLowAlarmB = objEventTriggers.LowBEnabled;
+                        objWmrConfig.EnableHighAlarmA = objEventTriggers.HighAEnabled;
+                        objWmrConfig.EnableLowAlarmA = objEventTriggers.LowAEnabled;
+                        objWmrConfig.EnableHighAlarmB = objEventTriggers.HighBEnabled;
+                        objWmrConfig.EnableLowAlarmB = objEventTriggers.LowBEnabled;
                         IncrementBar();
 
-                        a_objWmrConfig.CommissioningModeOn = a_objWmrLogger.GetCommissioningMode();
+                        objWmrConfig.CommissioningModeOn = a_objWmrLogger.GetCommissioningMode();
                         IncrementBar();
                         GSMTimeSyncResponseEventArgs gsmTimeSync = a_objWmrLogger.GetAutoTimeSync();
-                        a_objWmrConfig.SyncGSM = gsmTimeSync.GSMSync;
-                        a_objWmrConfig.GMTOffset = gsmTimeSync.Offset;
+                        objWmrConfig.SyncGSM = gsmTimeSync.GSMSync;
+                        objWmrConfig.GMTOffset = gsmTimeSync.Offset;
 
                         XiLogWMRLoggingFunctionConfig[] objLoggingFunctionA
                             = new XiLogWMRLoggingFunctionConfig[3];
                         PopulateLoggingFunctionConfiguration(objLoggingFunctionA,
-                                                             (XiLogWMRChannelConfig)a_objWmrConfig.Channels[0], a_objWmrConfig);
+                                                             (XiLogWMRChannelConfig)objWmrConfig.Channels[0], objWmrConfig);
                         IncrementBar();
 
                         XiLogWMRLoggingFunctionConfig[] objLoggingFunctionB
                             = new XiLogWMRLoggingFunctionConfig[3];
                         PopulateLoggingFunctionConfiguration(objLoggingFunctionB,
-                                                             (XiLogWMRChannelConfig)a_objWmrConfig.Channels[1], a_objWmrConfig);
+                                                             (XiLogWMRChannelConfig)objWmrConfig.Channels[1], objWmrConfig);
                         IncrementBar();
 
-                        if (a_objWmrConfig.IsVersion2_11orGreater())
+                        if (objWmrConfig.IsVersion2_11orGreater())
                         {
-                            a_objWmrLogger.GetAlarmDetails(ref a_objWmrConfig);
+                            a_objWmrLogger.GetAlarmDetails(ref objWmrConfig);
                             IncrementBar();
                         }
 
-                        return a_objWmrConfig;
+                        return objWmrConfig;
                     }
 
                     else
@@ -1088,24 +1088,24 @@ namespace Valmebex.Logger.XiLog.Wmr
                 ((XiLogWMRChannelConfig)(a_objWmrLoggerConfig.Channels[0])).IsDirty ||
                 ((XiLogWMRChannelConfig)(a_objWmrLoggerConfig.Channels[1])).IsDirty)
             {
-                string[] sa_ModifiedProperties = a_objWmrLoggerConfig.GetModifiedProperties();
-                string[] sb_ModifiedProperties = ((XiLogWMRChannelConfig)(a_objWmrLoggerConfig.Channels[0])).GetModifiedProperties();
-                string[] sc_ModifiedProperties = ((XiLogWMRChannelConfig)(a_objWmrLoggerConfig.Channels[1])).GetModifiedProperties();
-                if (XiLogWmrPropertyChecker.SendBasicOperatingParameters(sa_ModifiedProperties))
+                string[] arLoggerModifiedProperties = a_objWmrLoggerConfig.GetModifiedProperties();
+                string[] arChannelAModifiedProperties = ((XiLogWMRChannelConfig)(a_objWmrLoggerConfig.Channels[0])).GetModifiedProperties();
+                string[] arChannelBModifiedProperties = ((XiLogWMRChannelConfig)(a_objWmrLoggerConfig.Channels[1])).GetModifiedProperties();
+                if (XiLogWmrPropertyChecker.SendBasicOperatingParameters(arLoggerModifiedProperties))
                     intNumToSend++;
-                if (XiLogWmrPropertyChecker.SendChannelConfigurationDigital(sa_ModifiedProperties,
-                                                                 sb_ModifiedProperties,
-                                                                 sc_ModifiedProperties))
+                if (XiLogWmrPropertyChecker.SendChannelConfigurationDigital(arLoggerModifiedProperties,
+                                                                 arChannelAModifiedProperties,
+                                                                 arChannelBModifiedProperties))
                     intNumToSend++;
-                if (XiLogWmrPropertyChecker.SendMessageTransmitTime(sa_ModifiedProperties))
+                if (XiLogWmrPropertyChecker.SendMessageTransmitTime(arLoggerModifiedProperties))
                     intNumToSend++;
-                if (XiLogWmrPropertyChecker.SendMessageReceiveTime(sa_ModifiedProperties))
+                if (XiLogWmrPropertyChecker.SendMessageReceiveTime(arLoggerModifiedProperties))
                     intNumToSend++;
-                if (XiLogWmrPropertyChecker.SendEventTriggerDigital(sa_ModifiedProperties))
+                if (XiLogWmrPropertyChecker.SendEventTriggerDigital(arLoggerModifiedProperties))
                     intNumToSend++;
-                if (XiLogWmrPropertyChecker.SendFlowIndex(sb_ModifiedProperties))
+                if (XiLogWmrPropertyChecker.SendFlowIndex(arChannelAModifiedProperties))
                     intNumToSend++;
-                if (XiLogWmrPropertyChecker.SendFlowIndex(sc_ModifiedProperties))
+                if (XiLogWmrPropertyChecker.SendFlowIndex(arChannelBModifiedProperties))
                     intNumToSend++;
             }
             return intNumToSend;

@@ -1389,7 +1389,7 @@ namespace Valmebex.Logger.XiLog.Wmr
 		public bool SetToggleHardwareLine(HardwarePortEnum a_enHardwarePort, int a_intBit)
 		{
 			// The port is sent by its enum name, for example "A0".
-			return SendCommand(GetLoggerCommandBuilder().SetHardwareLineTogggle(a_enHardwarePort.ToString(), a_intBit),
+			return SendCommand(GetLoggerCommandBuilder().SetHardwareLineToggle(a_enHardwarePort.ToString(), a_intBit),
 				"TX: Toggling Hardware Line",
 				WmrCommandFlags.HardwareLineToggle);
 		}

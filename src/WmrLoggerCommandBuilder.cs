@@ -256,7 +256,7 @@ namespace Valmebex.Logger.XiLog.Wmr
 		#endregion
 
 		#region HardwareLine
-		public string SetHardwareLineTogggle(string a_strPort, int a_intBit)
+		public string SetHardwareLineToggle(string a_strPort, int a_intBit)
 		{
 			return("TOGGLE" + a_strPort + SEPARATOR + ConvertToString(a_intBit));
 		}
