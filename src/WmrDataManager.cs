@@ -923,8 +923,8 @@ namespace Valmebex.Logger.XiLog.Wmr
                         objWmrConfig.SiteName = strSiteName;
                         objWmrConfig.MeterNumberA = strMeterA;
                         objWmrConfig.VirtualSiteName = strVirtualSite;
-                        // Sensor type 12 marks a logger with a second, virtual site for channel B.
-                        objWmrConfig.HasVirtualSite = (objCCDValues.SensorType == 12);
+                        // Sensor type Both marks a logger with a second, virtual site for channel B.
+                        objWmrConfig.HasVirtualSite = ((WmrSensorType.SensorEnum)objCCDValues.SensorType == WmrSensorType.SensorEnum.Both);
                         objWmrConfig.MeterNumberB = strMeterB;
                         IncrementBar();
                         IncrementBar();

@@ -132,7 +132,7 @@ namespace Valmebex.Logger.XiLog.Wmr
 			}
 			this.FlowTotal = BitConverter.ToSingle(arFlowTotal, 0);
 
-			int intValueCount = (arMessage[0] <= 2) ? 96 : 32;
+			int intValueCount = (this.MessageFormat <= MessageFormatEnum.Format2) ? 96 : 32;
 			double[] ardValues = new double[intValueCount];
 			int intBit = VALUES_OFFSET * 8;
 
