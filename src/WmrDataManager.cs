@@ -1147,14 +1147,12 @@ namespace Valmebex.Logger.XiLog.Wmr
                 objLoggingFunction.Name = resourceManager.GetString("srFlowB");
             }
 
-            ArrayList arFlowRates;
             foreach (WMR_DataBlock dataBlock in a_objLoggedData)
             {
-                arFlowRates = dataBlock.AverageFlows;
                 // Each block is placed at its first reading's time so that its readings at 15
                 // minute steps end on EndDate.
                 DateTime dateToUse = dataBlock.EndDate.Subtract(tsOffset);
-                objLoggingFunction.AddLoggedDataBlock(dateToUse, arFlowRates, objLoggingFunction.DataUnits);
+                objLoggingFunction.AddLoggedDataBlock(dateToUse, dataBlock.AverageFlows, objLoggingFunction.DataUnits);
             }
             SaveLoggingFunction(strMainSite, objLoggingFunction);
             return true;
@@ -1251,18 +1249,13 @@ namespace Valmebex.Logger.XiLog.Wmr
                                                       string a_strSiteName,
                                                       DataUnitsEnum enTotalUnits)
         {
-            LoggingFunction loggingFunction = new LoggingFunction();
-            // The name set here is lost, because the function returned is the new one built by
-            // GetMeterIndexTotal.
             if (a_intChannel == 0)
             {
-                loggingFunction.Name = resourceManager.GetString("srFlowA");
                 return GetMeterIndexTotal("A",
                                           arTotalFlows,
                                           enTotalUnits,
                                           a_strSiteName);
             }
-            loggingFunction.Name = resourceManager.GetString("srFlowB");
             return GetMeterIndexTotal("B",
                                       arTotalFlows,
                                       enTotalUnits,
