@@ -485,7 +485,7 @@ namespace Valmebex.Logger.XiLog.Wmr
 		}
 		#endregion
 
-		#region Serial nmber
+		#region Serial number
 		public String SerialNumber
 		{
 			get
